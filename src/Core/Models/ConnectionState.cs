@@ -1,0 +1,3 @@
+namespace Solvitix.Core.Models;
+
+public enum ConnectionState { Disconnected, Connecting, Connected, Reconnecting }
