@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Solvitix.Tests;
 
-public class CliTests
+public class CliTests : TestEnv
 {
     private sealed class Recorder : ILinkObserver
     {
@@ -43,16 +43,18 @@ public class CliTests
     public async Task ChoosingAModeSetsItInTheCliConfiguration()
     {
         var cli = TestEnv.FreshCli();
+        await cli.ConnectAsync();
         var pane = new StatusPane(cli, new AppLog());
         await pane.RefreshAsync();
 
         pane.SelectedConfAdmissionPeer = "SOCKS";
-        for (var i = 0; i < 50 && !pane.trustState.lines.Contains("Mode: SOCKS"); i++)
+        for (var i = 0; i < 50 && !pane.chainValid.StartsWith("SOCKS"); i++)
         {
             await Task.Delay(100);
         }
 
         Assert.Contains("Mode: SOCKS", pane.trustState.lines);
+        Assert.StartsWith("SOCKS mode", pane.chainValid);
         Assert.Equal("SOCKS", VpnCli.ConfigValue(await cli.ConfigAsync(), "Mode"));
     }
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Solvitix.Tests;
 
-public class StartupTests
+public class StartupTests : TestEnv
 {
     private static (int Code, string Output) Run(params string[] args)
     {

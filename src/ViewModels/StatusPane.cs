@@ -76,7 +76,10 @@ public sealed partial class StatusPane : ObservableObject, ILinkObserver
             channel = license.Account;
             webOutboxPending = license.Traffic;
             webOutboxFailed = license.ResetsOn;
-            await ReadConfigAsync();
+            var lines = await _cli.ConfigAsync();
+            trustState = new TrustState(lines);
+            _configuredMode = VpnCli.ConfigValue(lines, "Mode");
+            SelectedConfAdmissionPeer = _configuredMode;
         }
         catch (CliException e)
         {
@@ -141,22 +144,7 @@ public sealed partial class StatusPane : ObservableObject, ILinkObserver
             error = e.Message;
         }
 
-        try
-        {
-            await ReadConfigAsync();
-        }
-        catch (CliException e)
-        {
-            error ??= e.Message;
-        }
-    }
-
-    private async Task ReadConfigAsync()
-    {
-        var lines = await _cli.ConfigAsync();
-        trustState = new TrustState(lines);
-        _configuredMode = VpnCli.ConfigValue(lines, "Mode");
-        SelectedConfAdmissionPeer = _configuredMode;
+        await RefreshAsync();
     }
 
     private void ShowState(ConnectionState state)
