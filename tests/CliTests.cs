@@ -48,7 +48,7 @@ public class CliTests : TestEnv
         await pane.RefreshAsync();
 
         pane.SelectedConfAdmissionPeer = "SOCKS";
-        for (var i = 0; i < 50 && !pane.chainValid.StartsWith("SOCKS"); i++)
+        for (var i = 0; i < 50 && !pane.trustState.lines.Contains("Mode: SOCKS"); i++)
         {
             await Task.Delay(100);
         }

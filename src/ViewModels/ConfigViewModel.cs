@@ -25,7 +25,14 @@ public sealed partial class ConfigViewModel : ObservableObject
     [ObservableProperty] public partial int Opacity { get; set; }
     [ObservableProperty] public partial bool AlertsEnabled { get; set; }
 
-    partial void OnOpacityChanged(int value) => _transparency.Set(value);
+    partial void OnOpacityChanged(int value)
+    {
+        // The constructor's load sets the value it already holds; only a change is set and saved.
+        if (value != _transparency.Percent)
+        {
+            _transparency.Set(value);
+        }
+    }
 
     partial void OnAlertsEnabledChanged(bool value) => _alerts.Save(value);
 }
