@@ -56,6 +56,7 @@ public class CliTests : TestEnv
         Assert.Contains("Mode: SOCKS", pane.trustState.lines);
         Assert.StartsWith("SOCKS mode", pane.chainValid);
         Assert.Equal("SOCKS", VpnCli.ConfigValue(await cli.ConfigAsync(), "Mode"));
+        await cli.DisconnectAsync();
     }
 
     [Fact]
