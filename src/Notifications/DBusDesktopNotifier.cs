@@ -72,6 +72,12 @@ public sealed class DBusDesktopNotifier : IDesktopNotifier, IDisposable
                 // The connection is opened lazily and reused; it is replaced only after
                 // DropConnection clears it on a failure.
                 DBusConnection connection = _connection ??= await OpenAsync();
+                // Dispose may have run while the bus was being opened and could not close it.
+                if (_disposed)
+                {
+                    DropConnection();
+                    return;
+                }
                 uint id = await connection.CallMethodAsync(
                     Compose(connection, summary, body, _replacesId), ReadId);
                 // The server's id is kept so the next notification replaces this card instead of
@@ -144,7 +150,7 @@ public sealed class DBusDesktopNotifier : IDesktopNotifier, IDisposable
 
     /// <summary>
     /// Closes the open connection. A notification already in flight that reaches the gate after
-    /// this is refused instead of reopening the bus.
+    /// this is refused instead of reopening the bus, and one still opening it closes it.
     /// </summary>
     public void Dispose()
     {
