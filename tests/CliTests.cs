@@ -20,23 +20,23 @@ public class CliTests : TestEnv
         var log = new AppLog();
         var pane = new StatusPane(TestEnv.FreshCli(log), log);
         await pane.RefreshAsync();
-        Assert.True(pane.dataLoaded);
-        Assert.Equal("Disconnected", pane.mode);
-        Assert.Equal("Connect", pane.togglePrivacyMode);
-        Assert.Equal("FREE", pane.keyStatus);
-        Assert.Equal("TUN", pane.SelectedConfAdmissionPeer);
+        Assert.True(pane.DataLoaded);
+        Assert.Equal("Disconnected", pane.StateText);
+        Assert.Equal("Connect", pane.ToggleText);
+        Assert.Equal("FREE", pane.Subscription);
+        Assert.Equal("TUN", pane.SelectedVpnMode);
 
-        await pane.RunCommand.ExecuteAsync(null);
-        Assert.Null(pane.error);
-        Assert.Equal("Connected", pane.mode);
-        Assert.Equal("Frankfurt", pane.traceId);
-        Assert.Equal("TUN mode, running on tun0", pane.chainValid);
+        await pane.ToggleConnectionCommand.ExecuteAsync(null);
+        Assert.Null(pane.Error);
+        Assert.Equal("Connected", pane.StateText);
+        Assert.Equal("Frankfurt", pane.Location);
+        Assert.Equal("TUN mode, running on tun0", pane.Tunnel);
         Assert.True(pane.IsDanger);
-        Assert.Contains("adguardvpn-cli connect -> exit 0", pane.admissionLogText);
+        Assert.Contains("adguardvpn-cli connect -> exit 0", pane.LogText);
 
-        await pane.RunCommand.ExecuteAsync(null);
-        Assert.Equal("Disconnected", pane.mode);
-        Assert.Equal("", pane.traceId);
+        await pane.ToggleConnectionCommand.ExecuteAsync(null);
+        Assert.Equal("Disconnected", pane.StateText);
+        Assert.Equal("", pane.Location);
     }
 
     [Fact]
@@ -47,14 +47,14 @@ public class CliTests : TestEnv
         var pane = new StatusPane(cli, new AppLog());
         await pane.RefreshAsync();
 
-        pane.SelectedConfAdmissionPeer = "SOCKS";
-        for (var i = 0; i < 50 && !pane.trustState.lines.Contains("Mode: SOCKS"); i++)
+        pane.SelectedVpnMode = "SOCKS";
+        for (var i = 0; i < 50 && !pane.Configuration.Lines.Contains("Mode: SOCKS"); i++)
         {
             await Task.Delay(100);
         }
 
-        Assert.Contains("Mode: SOCKS", pane.trustState.lines);
-        Assert.StartsWith("SOCKS mode", pane.chainValid);
+        Assert.Contains("Mode: SOCKS", pane.Configuration.Lines);
+        Assert.StartsWith("SOCKS mode", pane.Tunnel);
         Assert.Equal("SOCKS", VpnCli.ConfigValue(await cli.ConfigAsync(), "Mode"));
         await cli.DisconnectAsync();
     }
@@ -67,18 +67,18 @@ public class CliTests : TestEnv
         Assert.True(error.NotFound);
         var pane = new StatusPane(missing, new AppLog());
         await pane.RefreshAsync();
-        Assert.True(pane.isOnline);
+        Assert.True(pane.IsCliUnavailable);
 
         var cli = TestEnv.FreshCli();
         await cli.StatusAsync();
         File.Delete(Path.Combine(TestEnv.StubDir, "logged-in"));
         pane = new StatusPane(cli, new AppLog());
         await pane.RefreshAsync();
-        Assert.True(pane.isOnline);
-        Assert.Contains("log in", pane.chainError);
+        Assert.True(pane.IsCliUnavailable);
+        Assert.Contains("log in", pane.CliProblem);
 
-        await pane.RunCommand.ExecuteAsync(null);
-        Assert.Contains("not logged in", pane.error);
+        await pane.ToggleConnectionCommand.ExecuteAsync(null);
+        Assert.Contains("not logged in", pane.Error);
     }
 
     [Fact]

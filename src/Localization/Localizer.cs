@@ -34,16 +34,15 @@ public sealed class Localizer
         ["Column_City"] = "City",
         ["Column_Country"] = "Country",
         ["Column_Ping"] = "Ping",
-        ["skeletonLabel"] = "Loading…",
-        ["modeOnlineLabel"] = "adguardvpn-cli is not installed or not logged in. Install it, then run "
+        ["CliUnavailableHint"] = "adguardvpn-cli is not installed or not logged in. Install it, then run "
             + "\"adguardvpn-cli login\" in a terminal.",
-        ["openDiagnostics"] = "How to install the CLI",
-        ["keyStatusLabel"] = "Subscription:",
-        ["webOutboxPending"] = "Traffic:",
-        ["confAdmissionsLabel"] = "VPN mode",
-        ["tabTrustState"] = "Configuration",
-        ["trustStateHint"] = "No configuration read yet",
-        ["tabAdmissionLog"] = "Log",
+        ["InstallGuideLink"] = "How to install the CLI",
+        ["SubscriptionLabel"] = "Subscription:",
+        ["TrafficLabel"] = "Traffic:",
+        ["VpnModeLabel"] = "VPN mode",
+        ["ConfigurationTab"] = "Configuration",
+        ["ConfigurationHint"] = "No configuration read yet",
+        ["LogTab"] = "Log",
         ["proc_col_pid"] = "PID",
         ["proc_col_process"] = "Command",
         ["proc_col_user"] = "User",
@@ -90,13 +89,12 @@ public sealed class Localizer
     public string SortByCityTooltip => this[nameof(SortByCityTooltip)];
     public string SortByCountryTooltip => this[nameof(SortByCountryTooltip)];
     public string SortByPingTooltip => this[nameof(SortByPingTooltip)];
-    public string skeletonLabel => this[nameof(skeletonLabel)];
-    public string modeOnlineLabel => this[nameof(modeOnlineLabel)];
-    public string openDiagnostics => this[nameof(openDiagnostics)];
-    public string keyStatusLabel => this[nameof(keyStatusLabel)];
-    public string webOutboxPending => this[nameof(webOutboxPending)];
-    public string confAdmissionsLabel => this[nameof(confAdmissionsLabel)];
-    public string tabTrustState => this[nameof(tabTrustState)];
-    public string trustStateHint => this[nameof(trustStateHint)];
-    public string tabAdmissionLog => this[nameof(tabAdmissionLog)];
+    public string CliUnavailableHint => this[nameof(CliUnavailableHint)];
+    public string InstallGuideLink => this[nameof(InstallGuideLink)];
+    public string SubscriptionLabel => this[nameof(SubscriptionLabel)];
+    public string TrafficLabel => this[nameof(TrafficLabel)];
+    public string VpnModeLabel => this[nameof(VpnModeLabel)];
+    public string ConfigurationTab => this[nameof(ConfigurationTab)];
+    public string ConfigurationHint => this[nameof(ConfigurationHint)];
+    public string LogTab => this[nameof(LogTab)];
 }

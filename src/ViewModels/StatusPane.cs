@@ -8,9 +8,9 @@ using Solvitix.Core.Notifications;
 namespace Solvitix.App.ViewModels;
 
 /// <summary>The lines of <c>config show</c> for the Configuration tab.</summary>
-public sealed record TrustState(IReadOnlyList<string> lines)
+public sealed record CliConfiguration(IReadOnlyList<string> Lines)
 {
-    public bool hasLines => lines.Count > 0;
+    public bool HasLines => Lines.Count > 0;
 }
 
 /// <summary>
@@ -30,33 +30,33 @@ public sealed partial class StatusPane : ObservableObject, ILinkObserver
     {
         _cli = cli;
         _log = log;
-        _log.Changed += () => UiThread.RunAsync(() => OnPropertyChanged(nameof(admissionLogText)));
-        mode = Localizer.Instance["State_Disconnected"];
-        togglePrivacyMode = Localizer.Instance["Connect"];
+        _log.Changed += () => UiThread.RunAsync(() => OnPropertyChanged(nameof(LogText)));
+        StateText = Localizer.Instance["State_Disconnected"];
+        ToggleText = Localizer.Instance["Connect"];
     }
 
-    [ObservableProperty] public partial bool dataLoaded { get; set; }
-    [ObservableProperty] public partial string mode { get; set; }
-    [ObservableProperty] public partial string traceId { get; set; } = "";
-    [ObservableProperty] public partial string chainValid { get; set; } = "";
-    [ObservableProperty] public partial string chainError { get; set; } = "";
-    [ObservableProperty] public partial string keyStatus { get; set; } = "";
-    [ObservableProperty] public partial string channel { get; set; } = "";
-    [ObservableProperty] public partial string webOutboxPending { get; set; } = "";
-    [ObservableProperty] public partial string webOutboxFailed { get; set; } = "";
-    [ObservableProperty] public partial bool isOnline { get; set; }
-    [ObservableProperty] public partial string togglePrivacyMode { get; set; }
+    [ObservableProperty] public partial bool DataLoaded { get; set; }
+    [ObservableProperty] public partial string StateText { get; set; }
+    [ObservableProperty] public partial string Location { get; set; } = "";
+    [ObservableProperty] public partial string Tunnel { get; set; } = "";
+    [ObservableProperty] public partial string CliProblem { get; set; } = "";
+    [ObservableProperty] public partial string Subscription { get; set; } = "";
+    [ObservableProperty] public partial string Account { get; set; } = "";
+    [ObservableProperty] public partial string Traffic { get; set; } = "";
+    [ObservableProperty] public partial string ResetsOn { get; set; } = "";
+    [ObservableProperty] public partial bool IsCliUnavailable { get; set; }
+    [ObservableProperty] public partial string ToggleText { get; set; }
     [ObservableProperty] public partial bool IsDanger { get; set; }
-    [ObservableProperty] public partial bool isMutating { get; set; }
-    [ObservableProperty] public partial string? error { get; set; }
-    [ObservableProperty] public partial string? SelectedConfAdmissionPeer { get; set; }
-    [ObservableProperty] public partial TrustState trustState { get; set; } = new([]);
+    [ObservableProperty] public partial bool IsBusy { get; set; }
+    [ObservableProperty] public partial string? Error { get; set; }
+    [ObservableProperty] public partial string? SelectedVpnMode { get; set; }
+    [ObservableProperty] public partial CliConfiguration Configuration { get; set; } = new([]);
 
-    public Uri diagnosticsUri { get; } = new(InstallGuide);
+    public Uri InstallGuideUri { get; } = new(InstallGuide);
 
-    public IReadOnlyList<string> ConfAdmissionPeers { get; } = ["TUN", "SOCKS"];
+    public IReadOnlyList<string> VpnModes { get; } = ["TUN", "SOCKS"];
 
-    public string admissionLogText => _log.Text;
+    public string LogText => _log.Text;
 
     public void Observe(LinkEvent link) => UiThread.RunAsync(() => _ = RefreshAsync());
 
@@ -67,39 +67,39 @@ public sealed partial class StatusPane : ObservableObject, ILinkObserver
         {
             var status = await _cli.StatusAsync();
             ShowState(status.State);
-            traceId = status.Location;
-            chainValid = status.Tunnel;
-            chainError = "";
-            isOnline = false;
+            Location = status.Location;
+            Tunnel = status.Tunnel;
+            CliProblem = "";
+            IsCliUnavailable = false;
             var license = await _cli.LicenseAsync();
-            keyStatus = license.Subscription;
-            channel = license.Account;
-            webOutboxPending = license.Traffic;
-            webOutboxFailed = license.ResetsOn;
+            Subscription = license.Subscription;
+            Account = license.Account;
+            Traffic = license.Traffic;
+            ResetsOn = license.ResetsOn;
             var lines = await _cli.ConfigAsync();
-            trustState = new TrustState(lines);
+            Configuration = new CliConfiguration(lines);
             _configuredMode = VpnCli.ConfigValue(lines, "Mode");
-            SelectedConfAdmissionPeer = _configuredMode;
+            SelectedVpnMode = _configuredMode;
         }
         catch (CliException e)
         {
             ShowState(ConnectionState.Disconnected);
-            traceId = chainValid = "";
-            chainError = e.Message;
-            isOnline = e.NotFound || VpnCli.AsksToLogIn(e.Message);
+            Location = Tunnel = "";
+            CliProblem = e.Message;
+            IsCliUnavailable = e.NotFound || VpnCli.AsksToLogIn(e.Message);
         }
         finally
         {
-            dataLoaded = true;
+            DataLoaded = true;
         }
     }
 
     /// <summary>Connects to the fastest location, or disconnects while connected.</summary>
     [RelayCommand]
-    private async Task RunAsync()
+    private async Task ToggleConnectionAsync()
     {
-        isMutating = true;
-        error = null;
+        IsBusy = true;
+        Error = null;
         try
         {
             if (_state == ConnectionState.Disconnected)
@@ -113,17 +113,17 @@ public sealed partial class StatusPane : ObservableObject, ILinkObserver
         }
         catch (CliException e)
         {
-            error = e.Message;
+            Error = e.Message;
         }
         finally
         {
-            isMutating = false;
+            IsBusy = false;
         }
 
         await RefreshAsync();
     }
 
-    partial void OnSelectedConfAdmissionPeerChanged(string? value)
+    partial void OnSelectedVpnModeChanged(string? value)
     {
         // A value read back from the CLI equals the configured mode, so only a choice runs set-mode.
         if (value is not null && value != _configuredMode)
@@ -134,14 +134,14 @@ public sealed partial class StatusPane : ObservableObject, ILinkObserver
 
     private async Task SetModeAsync(string value)
     {
-        error = null;
+        Error = null;
         try
         {
             await _cli.SetModeAsync(value);
         }
         catch (CliException e)
         {
-            error = e.Message;
+            Error = e.Message;
         }
 
         await RefreshAsync();
@@ -150,8 +150,8 @@ public sealed partial class StatusPane : ObservableObject, ILinkObserver
     private void ShowState(ConnectionState state)
     {
         _state = state;
-        mode = Localizer.Instance[$"State_{state}"];
+        StateText = Localizer.Instance[$"State_{state}"];
         IsDanger = state != ConnectionState.Disconnected;
-        togglePrivacyMode = Localizer.Instance[IsDanger ? "Disconnect" : "Connect"];
+        ToggleText = Localizer.Instance[IsDanger ? "Disconnect" : "Connect"];
     }
 }
