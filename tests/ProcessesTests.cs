@@ -41,7 +41,7 @@ public class ProcessesTests : TestEnv
         }
 
         Assert.Equal(2, page.FilteredProcesses.Count);
-        await page.KillSelectedCommand.ExecuteAsync(null);
+        await page.KillAllCommand.ExecuteAsync(null);
         Assert.True(first.WaitForExit(5000) && second.WaitForExit(5000));
         Assert.Equal(128 + 9, first.ExitCode);
         Assert.DoesNotContain(page.FilteredProcesses, r => r.Pid == first.Id || r.Pid == second.Id);

@@ -48,7 +48,7 @@ public sealed partial class ProcessesViewModel : ObservableObject
 
     /// <summary>Sends SIGKILL to every listed process.</summary>
     [RelayCommand]
-    private Task KillSelectedAsync() => SignalAsync(FilteredProcesses.Select(p => p.Pid).ToList(), VpnProcesses.SigKill);
+    private Task KillAllAsync() => SignalAsync(FilteredProcesses.Select(p => p.Pid).ToList(), VpnProcesses.SigKill);
 
     /// <summary>Signals the processes, waits a moment for them to end, then reads the list again.</summary>
     internal async Task SignalAsync(IReadOnlyList<int> pids, int signal)
