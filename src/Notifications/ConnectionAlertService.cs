@@ -16,7 +16,7 @@ public sealed class ConnectionAlertService : ILinkObserver
     private readonly IDesktopNotifier _notifier;
     private readonly NotificationsStore _settings;
     private readonly ConnectionAlertDecider _decider;
-    private readonly System.Func<System.DateTimeOffset> _clock;
+    private readonly Func<DateTimeOffset> _clock;
     private readonly object _gate = new();
 
     /// <summary>
@@ -28,13 +28,13 @@ public sealed class ConnectionAlertService : ILinkObserver
         IDesktopNotifier notifier,
         NotificationsStore? settings = null,
         ConnectionAlertDecider? decider = null,
-        System.Func<System.DateTimeOffset>? clock = null)
+        Func<DateTimeOffset>? clock = null)
     {
         _notifier = notifier;
         _settings = settings ?? new NotificationsStore();
         _decider = decider ?? new ConnectionAlertDecider();
         // The clock feeds the decider its timestamps; UTC is used unless one is injected.
-        _clock = clock ?? (() => System.DateTimeOffset.UtcNow);
+        _clock = clock ?? (() => DateTimeOffset.UtcNow);
     }
 
     public void Observe(LinkEvent link)
